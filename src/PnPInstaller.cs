@@ -178,9 +178,7 @@ namespace PnPInstaller
             PnPInstallerReturnCode errorCode;
             var infs = string.Join(", ", m_infs);
 
-            // UNKNOWN is handled like REPAIR here. InitInstallMode always sets a concrete action
-            // before Run is reached.
-            if ((m_installAction == InstallAction.UNKNOWN) || (m_installAction == InstallAction.REPAIR))
+            if ((m_installAction == InstallAction.INSTALL) || (m_installAction == InstallAction.REPAIR))
             {
                 // Installation or repair of a package involves an uninstallation step as well
                 PnPInstallerReturnCode uninstallErrorCode = PnPInstallerReturnCode.ERROR;

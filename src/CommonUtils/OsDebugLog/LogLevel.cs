@@ -1,0 +1,10 @@
+namespace CommonUtils.OsDebugLog
+{
+    public enum LogLevel
+    {
+        VERBOSE,
+        INFO,
+        WARNING,
+        ERROR,
+    }
+}
