@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using CommonUtils.OsFiles.XmlDocumentWrapper;
+using UWDBootstrapper_Common.InstalledPackages;
 
 namespace PnPInstaller.Tests
 {
@@ -10,6 +12,7 @@ namespace PnPInstaller.Tests
     public class TestProgram
     {
         public static readonly string StubsDir = FindStubsDir();
+        public static readonly string PnPUtil = System.IO.Path.Combine(StubsDir, "pnputil");
 
         public TestProgram()
         {
@@ -34,6 +37,13 @@ namespace PnPInstaller.Tests
             Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
             File.WriteAllText(path, "[Version]\nSignature=\"$Windows NT$\"\nClassGuid=" + classGuid + "\nCatalogFile=" + catalogFile + "\n" + extra);
             return path;
+        }
+
+        public InstalledInfPackages ReadCache(string name)
+        {
+            var settings = new InstalledPackagesSettings(new XmlDocumentWrapperProvider().GetXmlDocumentWrapper());
+            settings.Load(Path(name));
+            return settings.InstalledINFPackages;
         }
 
         public int Run(string fileName, params string[] args)
