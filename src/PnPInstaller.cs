@@ -598,7 +598,8 @@ namespace PnPInstaller
                                     }
                                     // Fresh install (INSTALL) is the only action allowed without a
                                     // cache path. InstallInfs loads and saves m_infCachePath
-                                    // whatever the action.
+                                    // whatever the action; with no path the cache starts empty
+                                    // and is not written.
                                     if (((m_installAction == InstallAction.UNKNOWN) || (m_installAction == InstallAction.UNINSTALL) || (m_installAction == InstallAction.REPAIR))
                                         && (!packagesCachePathValueSet))
                                     {

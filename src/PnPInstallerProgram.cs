@@ -251,11 +251,13 @@ namespace PnPInstaller
                     return (retVal = (int)pnpInstallerRes);
                 }
 
-                // The log path is required; a missing or empty value throws and ends with exit
-                // code 1 through the catch below.
+                // The log path is required unless help is asked for; a missing or empty value
+                // throws and ends with exit code 1 through the catch below.
                 string LogPath;
+                bool help;
                 cmdParser.GetValue(PnPInstallerDefs.CMD_LOG_PATH_ID, out LogPath);
-                if (String.IsNullOrEmpty(LogPath))
+                cmdParser.IsSwitchSet(PnPInstallerDefs.CMD_HELP_ID, out help);
+                if (String.IsNullOrEmpty(LogPath) && !help)
                 {
                     throw new MissingArgumentException("LogPath argument is missing (-l)");
                 }
