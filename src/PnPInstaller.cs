@@ -352,7 +352,7 @@ namespace PnPInstaller
             {
                 // Only published third-party INFs, named oem*.inf, in the top level of the Windows
                 // INF folder are candidates.
-                var infs = m_fileSystem.GetFilesFromDirectory(WINDOWS_INF_DIR, "oem*.inf", SearchOption.TopDirectoryOnly);
+                var infs = m_fileSystem.GetFilesFromDirectory(WINDOWS_INF_DIR, PnPInstallerDefs.PUBLISHED_NAME_WILDCARD, SearchOption.TopDirectoryOnly);
                 foreach (var inf in infs)
                 {
                     bool matchCat = false;
@@ -477,7 +477,7 @@ namespace PnPInstaller
             if ((!string.IsNullOrEmpty(pnpUtilResult)))
             {
                 // Get the published name of the package, e.g. "oem##.inf"
-                var regex = StringUtils.WildCardToRegex("oem*.inf");
+                var regex = StringUtils.WildCardToRegex(PnPInstallerDefs.PUBLISHED_NAME_WILDCARD);
                 // Takes the first oem*.inf match in the output text. For example, a line that
                 // names oem42.inf gives "oem42.inf".
                 Match m = Regex.Match(pnpUtilResult, regex, RegexOptions.IgnoreCase);
@@ -497,24 +497,24 @@ namespace PnPInstaller
         {
             m_logger.Log(LogLevel.VERBOSE, "InitInstallMode()");
 
-            var getSwitchStatus = cmdParser.IsSwitchSet("install", out bool isInstallSwitchSet);
+            var getSwitchStatus = cmdParser.IsSwitchSet(PnPInstallerDefs.CMD_INSTALL_ID, out bool isInstallSwitchSet);
             if (getSwitchStatus != CommandLineParserReturnCode.SUCCESS)
             {
-                m_logger.Log(LogLevel.ERROR, string.Format("Failed to get argument \"{0}\", error code: {1}", "install", getSwitchStatus));
+                m_logger.Log(LogLevel.ERROR, string.Format("Failed to get argument \"{0}\", error code: {1}", PnPInstallerDefs.CMD_INSTALL_ID, getSwitchStatus));
                 return PnPInstallerReturnCode.ERROR;
             }
 
-            getSwitchStatus = cmdParser.IsSwitchSet("uninstall", out bool isUninstallSwitchSet);
+            getSwitchStatus = cmdParser.IsSwitchSet(PnPInstallerDefs.CMD_UNINSTALL_ID, out bool isUninstallSwitchSet);
             if (getSwitchStatus != CommandLineParserReturnCode.SUCCESS)
             {
-                m_logger.Log(LogLevel.ERROR, string.Format("Failed to get argument \"{0}\", error code: {1}", "uninstall", getSwitchStatus));
+                m_logger.Log(LogLevel.ERROR, string.Format("Failed to get argument \"{0}\", error code: {1}", PnPInstallerDefs.CMD_UNINSTALL_ID, getSwitchStatus));
                 return PnPInstallerReturnCode.ERROR;
             }
 
-            getSwitchStatus = cmdParser.IsSwitchSet("repair", out bool isRepairSwitchSet);
+            getSwitchStatus = cmdParser.IsSwitchSet(PnPInstallerDefs.CMD_REPAIR_ID, out bool isRepairSwitchSet);
             if (getSwitchStatus != CommandLineParserReturnCode.SUCCESS)
             {
-                m_logger.Log(LogLevel.ERROR, string.Format("Failed to get argument \"{0}\", error code: {1}", "repair", getSwitchStatus));
+                m_logger.Log(LogLevel.ERROR, string.Format("Failed to get argument \"{0}\", error code: {1}", PnPInstallerDefs.CMD_REPAIR_ID, getSwitchStatus));
                 return PnPInstallerReturnCode.ERROR;
             }
 
@@ -536,10 +536,10 @@ namespace PnPInstaller
                 m_installAction = InstallAction.REPAIR;
             }
 
-            getSwitchStatus = cmdParser.IsSwitchSet("drymode", out bool isDryModeSwitchSet);
+            getSwitchStatus = cmdParser.IsSwitchSet(PnPInstallerDefs.CMD_DRY_MODE_ID, out bool isDryModeSwitchSet);
             if (getSwitchStatus != CommandLineParserReturnCode.SUCCESS)
             {
-                m_logger.Log(LogLevel.ERROR, string.Format("Failed to get argument \"{0}\", error code: {1}", "drymode", getSwitchStatus));
+                m_logger.Log(LogLevel.ERROR, string.Format("Failed to get argument \"{0}\", error code: {1}", PnPInstallerDefs.CMD_DRY_MODE_ID, getSwitchStatus));
                 return PnPInstallerReturnCode.ERROR;
             }
 
@@ -558,13 +558,13 @@ namespace PnPInstaller
 
             // ERROR_NO_COMMANDLINE_OPTIONS is accepted for the optional clean-uninstall values.
             // For files, packagesCachePath and packageId, only SUCCESS is accepted.
-            var getValueStatus = cmdParser.IsValueSet("cleanuninstallpatterns", out bool cleanUninstallValuesSet);
+            var getValueStatus = cmdParser.IsValueSet(PnPInstallerDefs.CMD_CLEAN_UNINSTALL_PATTERNS_ID, out bool cleanUninstallValuesSet);
             switch (getValueStatus)
             {
                 case CommandLineParserReturnCode.SUCCESS:
                 case CommandLineParserReturnCode.ERROR_NO_COMMANDLINE_OPTIONS:
                     {
-                        getValueStatus = cmdParser.IsValueSet("cleanuninstallclassguids", out bool cleanUninstallClassGuidsValueSet);
+                        getValueStatus = cmdParser.IsValueSet(PnPInstallerDefs.CMD_CLEAN_UNINSTALL_CLASS_GUIDS_ID, out bool cleanUninstallClassGuidsValueSet);
                         switch (getValueStatus)
                         {
                             case CommandLineParserReturnCode.SUCCESS:
@@ -578,10 +578,10 @@ namespace PnPInstaller
                                         return PnPInstallerReturnCode.ERROR;
                                     }
 
-                                    getValueStatus = cmdParser.IsValueSet("files", out bool filesValueSet);
+                                    getValueStatus = cmdParser.IsValueSet(PnPInstallerDefs.CMD_FILES_ID, out bool filesValueSet);
                                     if (getValueStatus != CommandLineParserReturnCode.SUCCESS)
                                     {
-                                        m_logger.Log(LogLevel.ERROR, string.Format("Failed to get argument \"{0}\", error code: {1}", "files", getValueStatus));
+                                        m_logger.Log(LogLevel.ERROR, string.Format("Failed to get argument \"{0}\", error code: {1}", PnPInstallerDefs.CMD_FILES_ID, getValueStatus));
                                         return PnPInstallerReturnCode.ERROR;
                                     }
                                     if (!filesValueSet)
@@ -590,10 +590,10 @@ namespace PnPInstaller
                                         return PnPInstallerReturnCode.ERROR;
                                     }
 
-                                    getValueStatus = cmdParser.IsValueSet("packagesCachePath", out bool packagesCachePathValueSet);
+                                    getValueStatus = cmdParser.IsValueSet(PnPInstallerDefs.CMD_PACKAGES_CACHE_PATH_ID, out bool packagesCachePathValueSet);
                                     if (getValueStatus != CommandLineParserReturnCode.SUCCESS)
                                     {
-                                        m_logger.Log(LogLevel.ERROR, string.Format("Failed to get argument \"{0}\", error code: {1}", "packagesCachePath", getValueStatus));
+                                        m_logger.Log(LogLevel.ERROR, string.Format("Failed to get argument \"{0}\", error code: {1}", PnPInstallerDefs.CMD_PACKAGES_CACHE_PATH_ID, getValueStatus));
                                         return PnPInstallerReturnCode.ERROR;
                                     }
                                     // Fresh install (INSTALL) is the only action allowed without a
@@ -609,7 +609,7 @@ namespace PnPInstaller
 
                                     if (packagesCachePathValueSet)
                                     {
-                                        cmdParser.GetValue("packagesCachePath", out m_infCachePath);
+                                        cmdParser.GetValue(PnPInstallerDefs.CMD_PACKAGES_CACHE_PATH_ID, out m_infCachePath);
                                         if (string.IsNullOrEmpty(m_infCachePath))
                                         {
                                             m_logger.Log(LogLevel.ERROR, "m_infCachePath is empty");
@@ -617,10 +617,10 @@ namespace PnPInstaller
                                         }
                                     }
 
-                                    getValueStatus = cmdParser.IsValueSet("packageId", out bool packageIdValueSet);
+                                    getValueStatus = cmdParser.IsValueSet(PnPInstallerDefs.CMD_PACKAGE_ID_ID, out bool packageIdValueSet);
                                     if (getValueStatus != CommandLineParserReturnCode.SUCCESS)
                                     {
-                                        m_logger.Log(LogLevel.ERROR, string.Format("Failed to get argument \"{0}\", error code: {1}", "packageId", getValueStatus));
+                                        m_logger.Log(LogLevel.ERROR, string.Format("Failed to get argument \"{0}\", error code: {1}", PnPInstallerDefs.CMD_PACKAGE_ID_ID, getValueStatus));
                                         return PnPInstallerReturnCode.ERROR;
                                     }
                                     if (!packageIdValueSet)
@@ -631,7 +631,7 @@ namespace PnPInstaller
 
                                     if (filesValueSet)
                                     {
-                                        cmdParser.GetValue("files", out string filesString);
+                                        cmdParser.GetValue(PnPInstallerDefs.CMD_FILES_ID, out string filesString);
                                         if (string.IsNullOrEmpty(filesString))
                                         {
                                             m_logger.Log(LogLevel.ERROR, "filesString is empty");
@@ -670,7 +670,7 @@ namespace PnPInstaller
                                     {
                                         m_cleanUninstall = true;
 
-                                        cmdParser.GetValue("cleanuninstallpatterns", out string cleanUninstallCatPatternsString);
+                                        cmdParser.GetValue(PnPInstallerDefs.CMD_CLEAN_UNINSTALL_PATTERNS_ID, out string cleanUninstallCatPatternsString);
                                         if (string.IsNullOrEmpty(cleanUninstallCatPatternsString))
                                         {
                                             m_logger.Log(LogLevel.ERROR, "cleanUninstallCatPatternsString is empty");
@@ -687,7 +687,7 @@ namespace PnPInstaller
                                             return PnPInstallerReturnCode.ERROR;
                                         }
 
-                                        cmdParser.GetValue("cleanuninstallclassguids", out string cleanUninstallClassGuidsString);
+                                        cmdParser.GetValue(PnPInstallerDefs.CMD_CLEAN_UNINSTALL_CLASS_GUIDS_ID, out string cleanUninstallClassGuidsString);
                                         if (string.IsNullOrEmpty(cleanUninstallClassGuidsString))
                                         {
                                             m_logger.Log(LogLevel.ERROR, "cleanUninstallClassGuidsString is empty");
@@ -702,7 +702,7 @@ namespace PnPInstaller
                                         }
                                     }
 
-                                    cmdParser.GetValue("packageId", out m_packageId);
+                                    cmdParser.GetValue(PnPInstallerDefs.CMD_PACKAGE_ID_ID, out m_packageId);
                                     if (string.IsNullOrEmpty(m_packageId))
                                     {
                                         m_logger.Log(LogLevel.ERROR, "m_packageId is empty");
@@ -712,13 +712,13 @@ namespace PnPInstaller
                                 }
                             case CommandLineParserReturnCode.ERROR_COMMANDLINE_OPTION_NOT_FOUND:
                             default:
-                                m_logger.Log(LogLevel.ERROR, string.Format("Failed to get argument \"{0}\", error code: {1}", "cleanuninstallclassguids", getValueStatus));
+                                m_logger.Log(LogLevel.ERROR, string.Format("Failed to get argument \"{0}\", error code: {1}", PnPInstallerDefs.CMD_CLEAN_UNINSTALL_CLASS_GUIDS_ID, getValueStatus));
                                 return PnPInstallerReturnCode.ERROR;
                         }
                     }
                 case CommandLineParserReturnCode.ERROR_COMMANDLINE_OPTION_NOT_FOUND:
                 default:
-                    m_logger.Log(LogLevel.ERROR, string.Format("Failed to get argument \"{0}\", error code: {1}", "cleanuninstallpatterns", getValueStatus));
+                    m_logger.Log(LogLevel.ERROR, string.Format("Failed to get argument \"{0}\", error code: {1}", PnPInstallerDefs.CMD_CLEAN_UNINSTALL_PATTERNS_ID, getValueStatus));
                     return PnPInstallerReturnCode.ERROR;
             }
         }
