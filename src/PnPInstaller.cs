@@ -109,10 +109,9 @@ namespace PnPInstaller
             var installedInfsSettings = new InstalledPackagesSettings(m_xmlDocumentWrapperProvider.GetXmlDocumentWrapper());
             installedInfsSettings.Load(m_infCachePath);
 
-            var installedInfPackageObj = installedInfsSettings.InstalledINFPackages[m_packageId] as InstalledInfPackage;
+            var installedInfPackageObj = installedInfsSettings.InstalledINFPackages[m_packageId];
             // The package's INF list is replaced, not merged, so a repair records only what this
-            // run installs. The indexer must return an InstalledInfPackage for m_packageId; if it
-            // doesn't, this line throws.
+            // run installs. The indexer adds an empty package for an m_packageId it doesn't hold.
             installedInfPackageObj.InstalledInfs = new List<InstalledInf>();
 
             m_logger.Log(LogLevel.INFO, "Installing Infs");
@@ -423,7 +422,7 @@ namespace PnPInstaller
                     {
                         if (entry.Key == m_packageId)
                         {
-                            var installedInfPackageObj = entry.Value as InstalledInfPackage;
+                            var installedInfPackageObj = entry.Value;
                             if (installedInfPackageObj == null)
                             {
                                 throw new ArgumentNullException("installedInfPackageObj");

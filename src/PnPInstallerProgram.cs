@@ -275,7 +275,7 @@ namespace PnPInstaller
                     XmlDocumentWrapperProvider = new XmlDocumentWrapperProvider(),
                     OsExecute = new OsExecute(),
                     OsSystem = new OsSystem(),
-                    PnPDevice = new CommonUtils.OsSystem.PnPDevice()
+                    PnPDevice = new PnPDevice()
                 });
 
                 PnPInstallerReturnCode res = RunPnPInstaller(pnpInstaller, cmdParser, Logger.Instance);
